@@ -1,0 +1,352 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace CelikNET
+{
+	public class DocumentData
+	{
+		public string docRegNo;
+		public string issuingDate;
+		public string expiryDate;
+		public string issuingAuthority;
+	}
+
+	public class FixedPersonalData
+	{
+		public string personalNumber;
+		public string surname;
+		public string givenName;
+		public string parentGivenName;
+		public string sex;
+		public string placeOfBirth;
+		public string stateOfBirth;
+		public string dateOfBirth;
+		public string communityOfBirth;
+	}
+
+	public class VariablePersonalData
+	{
+		public string state;
+		public string community;
+		public string place;
+		public string street;
+		public string houseNumber;
+		public string houseLetter;
+		public string entrance;
+		public string floor;
+		public string apartmentNumber;
+	}
+
+	/// <summary>
+	/// All instances share one middleware session that the static constructor opens. Disposing an
+	/// instance ends the current read with EndRead but leaves the session open.
+	/// </summary>
+	public sealed class CelikInterop : IDisposable
+	{
+		private static CelikInteropCleaner _cleaner;
+		private static int _dummy;
+
+		// CelikInteropCleaner ensures Startup is called once and gives a single
+		// object that serializes access to the card and performs Cleanup
+		private sealed class CelikInteropCleaner : IDisposable
+		{
+			// Prevent creation of instances outside singleton
+			private CelikInteropCleaner() {}
+
+			internal static CelikInteropCleaner singleton
+			{
+				get { return _instance; }
+			}
+
+			/// <summary>
+			/// This cleans up exactly as the non-disposing path does, so both paths run EidCleanup.
+			/// </summary>
+			private void EhDispose()
+			{
+				EhCleanup();
+			}
+
+			private void EhCleanup()
+			{
+				int retVal = Module1.EidCleanup();
+				if (retVal != 0)
+				{
+					throw new CelikException("Cleanup nije izvrsen", retVal);
+				}
+			}
+
+			/// <summary>
+			/// Both branches end in EidCleanup, and a nonzero result is thrown as a CelikException.
+			/// </summary>
+			protected void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+			{
+				if (disposing)
+				{
+					EhDispose();
+				}
+				else
+				{
+					EhCleanup();
+				}
+			}
+
+			public void Dispose()
+			{
+				Dispose(true);
+				GC.SuppressFinalize(this);
+			}
+
+			// Managed singleton instance
+			internal static CelikInteropCleaner _instance = new CelikInteropCleaner();
+		}
+
+		/// <summary>
+		/// This runs once per AppDomain, before first use. If Startup fails, the CelikException
+		/// surfaces wrapped in a TypeInitializationException, and the type stays unusable for the
+		/// rest of the AppDomain.
+		/// </summary>
+		static CelikInterop()
+		{
+			_dummy = 123;
+
+			// ... must call Startup (init) first
+			int retVal = Module1.EidStartup(1);
+			if (retVal != 0)
+			{
+				// Throw exception and don't continue
+				throw new CelikException("Startup nije izvrsen", retVal);
+			}
+
+			// This is assigned only after Startup succeeded, so Cleanup has something to release
+			// only when Startup actually ran.
+			_cleaner = CelikInteropCleaner.singleton;
+		}
+
+		// BEST PRACTICE: call Cleanup directly on app closing
+		public static void Cleanup()
+		{
+			// _cleaner is never cleared, so each call reaches EidCleanup again.
+			if (_cleaner != null) _cleaner.Dispose();
+		}
+
+		private void EhDispose()
+		{
+			EndRead();
+		}
+
+		////////////////////////////////////////////////////////////////////////
+		// Methods
+		//
+		public unsafe FixedPersonalData ReadFixedPersonalData()
+		{
+			// Every instance locks the same singleton, so reads from all instances and threads
+			// reach the middleware one at a time. This is also the object that Cleanup disposes.
+			lock (CelikInteropCleaner.singleton)
+			{
+				FixedPersonalData pFPD = null;
+
+				tagEID_FIXED_PERSONAL_DATA personalData;
+				// Get it and check for error
+				int retVal = Module1.EidReadFixedPersonalData(&personalData);
+
+				//check for error
+				if (retVal != 0)
+				{
+					//Throw exception and don't continue
+					throw new CelikException("ReadFixedPersonalData nije izvrsen", retVal);
+				}
+
+				// The result object is built only after a zero return code, so a failure never
+				// hands back a partly filled object.
+				pFPD = new FixedPersonalData();
+
+				pFPD.personalNumber =
+					decodeUTF8Buffer((sbyte*)personalData.personalNumber, personalData.personalNumber_len);
+
+				pFPD.surname =
+					decodeUTF8Buffer((sbyte*)personalData.surname, personalData.surname_len);
+
+				pFPD.givenName =
+					decodeUTF8Buffer((sbyte*)personalData.givenName, personalData.givenName_len);
+
+				pFPD.parentGivenName =
+					decodeUTF8Buffer((sbyte*)personalData.parentGivenName, personalData.parentGivenName_len);
+
+				pFPD.sex =
+					decodeUTF8Buffer((sbyte*)personalData.sex, personalData.sex_len);
+
+				pFPD.placeOfBirth =
+					decodeUTF8Buffer((sbyte*)personalData.placeOfBirth, personalData.placeOfBirth_len);
+
+				pFPD.stateOfBirth =
+					decodeUTF8Buffer((sbyte*)personalData.stateOfBirth, personalData.stateOfBirth_len);
+
+				pFPD.dateOfBirth =
+					decodeUTF8Buffer((sbyte*)personalData.dateOfBirth, personalData.dateOfBirth_len);
+
+				pFPD.communityOfBirth =
+					decodeUTF8Buffer((sbyte*)personalData.communityOfBirth, personalData.communityOfBirth_len);
+
+				return pFPD;
+			}
+		}
+
+		public unsafe VariablePersonalData ReadVariablePersonalData()
+		{
+			lock (CelikInteropCleaner.singleton)
+			{
+				VariablePersonalData pVPD = null;
+
+				tagEID_VARIABLE_PERSONAL_DATA personalData;
+				// Get it and check for error
+				int retVal = Module1.EidReadVariablePersonalData(&personalData);
+
+				//check for error
+				if (retVal != 0)
+				{
+					//Throw exception and don't continue
+					throw new CelikException("ReadVariablePersonalData nije izvrsen", retVal);
+				}
+
+				pVPD = new VariablePersonalData();
+
+				pVPD.state =
+					decodeUTF8Buffer((sbyte*)personalData.state, personalData.state_len);
+
+				pVPD.community =
+					decodeUTF8Buffer((sbyte*)personalData.community, personalData.community_len);
+
+				pVPD.place =
+					decodeUTF8Buffer((sbyte*)personalData.place, personalData.place_len);
+
+				pVPD.street =
+					decodeUTF8Buffer((sbyte*)personalData.street, personalData.street_len);
+
+				pVPD.houseNumber =
+					decodeUTF8Buffer((sbyte*)personalData.houseNumber, personalData.houseNumber_len);
+
+				pVPD.houseLetter =
+					decodeUTF8Buffer((sbyte*)personalData.houseLetter, personalData.houseLetter_len);
+
+				pVPD.entrance =
+					decodeUTF8Buffer((sbyte*)personalData.entrance, personalData.entrance_len);
+
+				pVPD.floor =
+					decodeUTF8Buffer((sbyte*)personalData.floor, personalData.floor_len);
+
+				pVPD.apartmentNumber =
+					decodeUTF8Buffer((sbyte*)personalData.apartmentNumber, personalData.apartmentNumber_len);
+
+				return pVPD;
+			}
+		}
+
+		public unsafe DocumentData ReadDocumentData()
+		{
+			lock (CelikInteropCleaner.singleton)
+			{
+				DocumentData pDD = null;
+
+				tagEID_DOCUMENT_DATA documentData;
+				// Get it and check for error
+				int retVal = Module1.EidReadDocumentData(&documentData);
+
+				//check for error
+				if (retVal != 0)
+				{
+					//Throw exception and don't continue
+					throw new CelikException("ReadDocumentData nije izvrsen", retVal);
+				}
+
+				pDD = new DocumentData();
+
+				pDD.docRegNo =
+					decodeUTF8Buffer((sbyte*)documentData.docRegNo, documentData.docRegNo_len);
+
+				pDD.issuingDate =
+					decodeUTF8Buffer((sbyte*)documentData.issuingDate, documentData.issuingDate_len);
+
+				pDD.expiryDate =
+					decodeUTF8Buffer((sbyte*)documentData.expiryDate, documentData.expiryDate_len);
+
+				pDD.issuingAuthority =
+					decodeUTF8Buffer((sbyte*)documentData.issuingAuthority, documentData.issuingAuthority_len);
+
+				return pDD;
+			}
+		}
+
+		public unsafe System.Drawing.Bitmap ReadProfileImage()
+		{
+			lock (CelikInteropCleaner.singleton)
+			{
+				tagEID_PORTRAIT portraitData;
+				// Get it and check for error
+				int retVal = Module1.EidReadPortrait(&portraitData);
+
+				//check for error
+				if (retVal != 0)
+				{
+					//Throw exception and don't continue
+					throw new CelikException("ReadPortrait nije izvrsen", retVal);
+				}
+
+				byte[] image = new byte[portraitData.portrait_len];
+				Marshal.Copy((IntPtr)(&portraitData), image, 0, portraitData.portrait_len);
+
+				// The stream is not disposed here because a Bitmap built from a stream needs that
+				// stream open for its whole lifetime.
+				System.IO.MemoryStream stream = new System.IO.MemoryStream(image);
+
+				return new System.Drawing.Bitmap(stream);
+			}
+		}
+
+		/// <summary>
+		/// Exactly length bytes are copied and decoded, so no terminator is needed in the buffer. A
+		/// length of 0 yields an empty string, and a negative length throws before any copy.
+		/// </summary>
+		private unsafe string decodeUTF8Buffer(sbyte* buffer, int length)
+		{
+			byte[] data;
+
+			data = new byte[length];
+
+			Marshal.Copy((IntPtr)buffer, data, 0, length);
+
+			return System.Text.Encoding.UTF8.GetString(data, 0, length);
+		}
+
+		private void EndRead()
+		{
+			int retVal = Module1.EidEndRead();
+			if (retVal != 0)
+			{
+				// Throw exception and don't continue
+				throw new CelikException("EndRead nije izvrsen", retVal);
+			}
+		}
+
+		/// <summary>
+		/// Both branches end in EndRead, so a nonzero result from the middleware is thrown as a
+		/// CelikException.
+		/// </summary>
+		protected void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+			{
+				EhDispose();
+			}
+			else
+			{
+				EndRead();
+			}
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}
