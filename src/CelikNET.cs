@@ -122,6 +122,20 @@ namespace CelikNET
 			_cleaner = CelikInteropCleaner.singleton;
 		}
 
+		// Begins the read with the card in the first reader; Dispose ends it
+		public CelikInterop()
+		{
+			lock (CelikInteropCleaner.singleton)
+			{
+				int retVal = Module1.EidBeginRead("");
+				if (retVal != 0)
+				{
+					// Throw exception and don't continue
+					throw new CelikException("BeginRead nije izvrsen", retVal);
+				}
+			}
+		}
+
 		// BEST PRACTICE: call Cleanup directly on app closing
 		public static void Cleanup()
 		{
