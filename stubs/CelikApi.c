@@ -113,22 +113,22 @@ int EidEndRead(void)
 int EidBeginRead(const char *reader)
 {
 	const char *path = getenv("EID_CARD");
+	FILE *f = path != NULL ? fopen(path, "rb") : NULL;
 	EidEndRead();
-	if (path == NULL)
-		return EID_NO_CARD;
-	FILE *f = fopen(path, "rb");
 	if (f == NULL)
 		return EID_NO_CARD;
 	fseek(f, 0, SEEK_END);
 	long size = ftell(f);
+	rewind(f);
+	card = size >= 0 ? calloc((unsigned long)size + 1, 1) : NULL;
+	if (card != NULL && fread(card, 1, size, f) == (size_t)size && !ferror(f))
+		cardPath = strdup(path);
 	fclose(f);
-	card = calloc(size + 1, 1);
-	if (size < 0 || card == NULL || readFile(path, card, size) != size)
+	if (cardPath == NULL)
 	{
 		EidEndRead();
 		return EID_NO_CARD;
 	}
-	cardPath = strdup(path);
 	return EID_OK;
 }
 
