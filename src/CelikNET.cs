@@ -68,7 +68,7 @@ namespace CelikNET
 
 			private void EhCleanup()
 			{
-				int retVal = Module1.EidCleanup();
+				int retVal = CelikApi.EidCleanup();
 				if (retVal != 0)
 				{
 					throw new CelikException("Cleanup nije izvrsen", retVal);
@@ -110,7 +110,7 @@ namespace CelikNET
 			_dummy = 123;
 
 			// ... must call Startup (init) first
-			int retVal = Module1.EidStartup(1);
+			int retVal = CelikApi.EidStartup(1);
 			if (retVal != 0)
 			{
 				// Throw exception and don't continue
@@ -127,7 +127,7 @@ namespace CelikNET
 		{
 			lock (CelikInteropCleaner.singleton)
 			{
-				int retVal = Module1.EidBeginRead("");
+				int retVal = CelikApi.EidBeginRead("");
 				if (retVal != 0)
 				{
 					// Throw exception and don't continue
@@ -161,7 +161,7 @@ namespace CelikNET
 
 				tagEID_FIXED_PERSONAL_DATA personalData;
 				// Get it and check for error
-				int retVal = Module1.EidReadFixedPersonalData(&personalData);
+				int retVal = CelikApi.EidReadFixedPersonalData(&personalData);
 
 				//check for error
 				if (retVal != 0)
@@ -213,7 +213,7 @@ namespace CelikNET
 
 				tagEID_VARIABLE_PERSONAL_DATA personalData;
 				// Get it and check for error
-				int retVal = Module1.EidReadVariablePersonalData(&personalData);
+				int retVal = CelikApi.EidReadVariablePersonalData(&personalData);
 
 				//check for error
 				if (retVal != 0)
@@ -263,7 +263,7 @@ namespace CelikNET
 
 				tagEID_DOCUMENT_DATA documentData;
 				// Get it and check for error
-				int retVal = Module1.EidReadDocumentData(&documentData);
+				int retVal = CelikApi.EidReadDocumentData(&documentData);
 
 				//check for error
 				if (retVal != 0)
@@ -296,7 +296,7 @@ namespace CelikNET
 			{
 				tagEID_PORTRAIT portraitData;
 				// Get it and check for error
-				int retVal = Module1.EidReadPortrait(&portraitData);
+				int retVal = CelikApi.EidReadPortrait(&portraitData);
 
 				//check for error
 				if (retVal != 0)
@@ -333,7 +333,7 @@ namespace CelikNET
 
 		private void EndRead()
 		{
-			int retVal = Module1.EidEndRead();
+			int retVal = CelikApi.EidEndRead();
 			if (retVal != 0)
 			{
 				// Throw exception and don't continue

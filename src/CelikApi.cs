@@ -72,7 +72,7 @@ namespace CelikNET
 	}
 
 	// Calls into the card middleware; 0 is success, a negative value a code of CelikException
-	internal static unsafe class Module1
+	internal static unsafe class CelikApi
 	{
 		[DllImport("CelikApi.dll")]
 		public static extern int EidStartup(int nApiVersion);
