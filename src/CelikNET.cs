@@ -175,31 +175,31 @@ namespace CelikNET
 				pFPD = new FixedPersonalData();
 
 				pFPD.personalNumber =
-					decodeUTF8Buffer((sbyte*)personalData.personalNumber, personalData.personalNumber_len);
+					decodeUTF8Buffer(personalData.personalNumber, personalData.personalNumber_len);
 
 				pFPD.surname =
-					decodeUTF8Buffer((sbyte*)personalData.surname, personalData.surname_len);
+					decodeUTF8Buffer(personalData.surname, personalData.surname_len);
 
 				pFPD.givenName =
-					decodeUTF8Buffer((sbyte*)personalData.givenName, personalData.givenName_len);
+					decodeUTF8Buffer(personalData.givenName, personalData.givenName_len);
 
 				pFPD.parentGivenName =
-					decodeUTF8Buffer((sbyte*)personalData.parentGivenName, personalData.parentGivenName_len);
+					decodeUTF8Buffer(personalData.parentGivenName, personalData.parentGivenName_len);
 
 				pFPD.sex =
-					decodeUTF8Buffer((sbyte*)personalData.sex, personalData.sex_len);
+					decodeUTF8Buffer(personalData.sex, personalData.sex_len);
 
 				pFPD.placeOfBirth =
-					decodeUTF8Buffer((sbyte*)personalData.placeOfBirth, personalData.placeOfBirth_len);
+					decodeUTF8Buffer(personalData.placeOfBirth, personalData.placeOfBirth_len);
 
 				pFPD.stateOfBirth =
-					decodeUTF8Buffer((sbyte*)personalData.stateOfBirth, personalData.stateOfBirth_len);
+					decodeUTF8Buffer(personalData.stateOfBirth, personalData.stateOfBirth_len);
 
 				pFPD.dateOfBirth =
-					decodeUTF8Buffer((sbyte*)personalData.dateOfBirth, personalData.dateOfBirth_len);
+					decodeUTF8Buffer(personalData.dateOfBirth, personalData.dateOfBirth_len);
 
 				pFPD.communityOfBirth =
-					decodeUTF8Buffer((sbyte*)personalData.communityOfBirth, personalData.communityOfBirth_len);
+					decodeUTF8Buffer(personalData.communityOfBirth, personalData.communityOfBirth_len);
 
 				return pFPD;
 			}
@@ -225,31 +225,31 @@ namespace CelikNET
 				pVPD = new VariablePersonalData();
 
 				pVPD.state =
-					decodeUTF8Buffer((sbyte*)personalData.state, personalData.state_len);
+					decodeUTF8Buffer(personalData.state, personalData.state_len);
 
 				pVPD.community =
-					decodeUTF8Buffer((sbyte*)personalData.community, personalData.community_len);
+					decodeUTF8Buffer(personalData.community, personalData.community_len);
 
 				pVPD.place =
-					decodeUTF8Buffer((sbyte*)personalData.place, personalData.place_len);
+					decodeUTF8Buffer(personalData.place, personalData.place_len);
 
 				pVPD.street =
-					decodeUTF8Buffer((sbyte*)personalData.street, personalData.street_len);
+					decodeUTF8Buffer(personalData.street, personalData.street_len);
 
 				pVPD.houseNumber =
-					decodeUTF8Buffer((sbyte*)personalData.houseNumber, personalData.houseNumber_len);
+					decodeUTF8Buffer(personalData.houseNumber, personalData.houseNumber_len);
 
 				pVPD.houseLetter =
-					decodeUTF8Buffer((sbyte*)personalData.houseLetter, personalData.houseLetter_len);
+					decodeUTF8Buffer(personalData.houseLetter, personalData.houseLetter_len);
 
 				pVPD.entrance =
-					decodeUTF8Buffer((sbyte*)personalData.entrance, personalData.entrance_len);
+					decodeUTF8Buffer(personalData.entrance, personalData.entrance_len);
 
 				pVPD.floor =
-					decodeUTF8Buffer((sbyte*)personalData.floor, personalData.floor_len);
+					decodeUTF8Buffer(personalData.floor, personalData.floor_len);
 
 				pVPD.apartmentNumber =
-					decodeUTF8Buffer((sbyte*)personalData.apartmentNumber, personalData.apartmentNumber_len);
+					decodeUTF8Buffer(personalData.apartmentNumber, personalData.apartmentNumber_len);
 
 				return pVPD;
 			}
@@ -275,16 +275,16 @@ namespace CelikNET
 				pDD = new DocumentData();
 
 				pDD.docRegNo =
-					decodeUTF8Buffer((sbyte*)documentData.docRegNo, documentData.docRegNo_len);
+					decodeUTF8Buffer(documentData.docRegNo, documentData.docRegNo_len);
 
 				pDD.issuingDate =
-					decodeUTF8Buffer((sbyte*)documentData.issuingDate, documentData.issuingDate_len);
+					decodeUTF8Buffer(documentData.issuingDate, documentData.issuingDate_len);
 
 				pDD.expiryDate =
-					decodeUTF8Buffer((sbyte*)documentData.expiryDate, documentData.expiryDate_len);
+					decodeUTF8Buffer(documentData.expiryDate, documentData.expiryDate_len);
 
 				pDD.issuingAuthority =
-					decodeUTF8Buffer((sbyte*)documentData.issuingAuthority, documentData.issuingAuthority_len);
+					decodeUTF8Buffer(documentData.issuingAuthority, documentData.issuingAuthority_len);
 
 				return pDD;
 			}
