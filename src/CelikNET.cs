@@ -78,7 +78,7 @@ namespace CelikNET
 			/// <summary>
 			/// Both branches end in EidCleanup, and a nonzero result is thrown as a CelikException.
 			/// </summary>
-			protected void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+			private void Dispose(bool disposing)
 			{
 				if (disposing)
 				{
@@ -345,7 +345,7 @@ namespace CelikNET
 		/// Both branches end in EndRead, so a nonzero result from the middleware is thrown as a
 		/// CelikException.
 		/// </summary>
-		protected void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		private void Dispose(bool disposing)
 		{
 			if (disposing)
 			{
