@@ -44,7 +44,6 @@ namespace CelikNET
 	public sealed class CelikInterop : IDisposable
 	{
 		private static CelikInteropCleaner _cleaner;
-		private static int _dummy;
 
 		// CelikInteropCleaner ensures Startup is called once and gives a single
 		// object that serializes access to the card and performs Cleanup
@@ -107,8 +106,6 @@ namespace CelikNET
 		/// </summary>
 		static CelikInterop()
 		{
-			_dummy = 123;
-
 			// ... must call Startup (init) first
 			int retVal = CelikApi.EidStartup(1);
 			if (retVal != 0)
