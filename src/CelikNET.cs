@@ -60,12 +60,12 @@ namespace CelikNET
 			/// <summary>
 			/// This cleans up exactly as the non-disposing path does, so both paths run EidCleanup.
 			/// </summary>
-			private void EhDispose()
+			private void OnDispose()
 			{
-				EhCleanup();
+				Cleanup();
 			}
 
-			private void EhCleanup()
+			private void Cleanup()
 			{
 				int retVal = CelikApi.EidCleanup();
 				if (retVal != 0)
@@ -81,11 +81,11 @@ namespace CelikNET
 			{
 				if (disposing)
 				{
-					EhDispose();
+					OnDispose();
 				}
 				else
 				{
-					EhCleanup();
+					Cleanup();
 				}
 			}
 
@@ -140,7 +140,7 @@ namespace CelikNET
 			if (_cleaner != null) _cleaner.Dispose();
 		}
 
-		private void EhDispose()
+		private void OnDispose()
 		{
 			EndRead();
 		}
@@ -346,7 +346,7 @@ namespace CelikNET
 		{
 			if (disposing)
 			{
-				EhDispose();
+				OnDispose();
 			}
 			else
 			{
